@@ -1,7 +1,7 @@
 /*
  * Asks the user for Windows administrator rights. On load it fills the title, message and button
- * text from resources; the button relaunches this executable elevated and shuts the application
- * down, and closing the window by any means also ends the application.
+ * text from resources; the button relaunches this executable elevated and, once that start has
+ * begun, shuts the application down; closing the window by any means also ends the application.
  */
 using System.ComponentModel;
 using System.Diagnostics;
@@ -34,10 +34,10 @@ namespace PointOfSale
 
         private void btnGetAdmin_Click(object sender, RoutedEventArgs e)
         {
-            // The result of RunElevated is not checked, so shutdown follows even when the elevated
-            // start was refused.
-            RunElevated(System.Windows.Forms.Application.ExecutablePath);
-            Application.Current.Shutdown();
+            // Shut down only when the elevated start began; a refused prompt leaves this window
+            // open to try again or close.
+            if (RunElevated(System.Windows.Forms.Application.ExecutablePath))
+                Application.Current.Shutdown();
         }
 
         static bool RunElevated(string fileName)

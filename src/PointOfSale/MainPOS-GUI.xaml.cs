@@ -221,7 +221,7 @@ namespace PointOfSale
                 TextBlock discont11 = new TextBlock() { Text = DiscountOnly };
                 TextBlock discont12 = new TextBlock() { Text = discountRatio.ToString() + "%", TextAlignment = TextAlignment.Right };
                 discont12.SetValue(Grid.ColumnProperty, 1);
-                double fTotal = Convert.ToDouble(LastFullTotal, CultureInfo.InvariantCulture);
+                double fTotal = Convert.ToDouble(LastFullTotal.Replace(',', '.'), CultureInfo.InvariantCulture);
                 fTotal = discountRatio * fTotal / 100;
                 string discont13 = MakeArrangementForPrice(fTotal);
 
@@ -254,7 +254,7 @@ namespace PointOfSale
                     grdPnl7.Children.Add(discont31);
                     grdPnl7.Children.Add(discont32);
                 }
-                fTotal = Convert.ToDouble(LastFullTotal, CultureInfo.InvariantCulture) - fTotal;
+                fTotal = Convert.ToDouble(LastFullTotal.Replace(',', '.'), CultureInfo.InvariantCulture) - fTotal;
                 LastFullTotal = MakeArrangementForPrice(fTotal);
                 Grid grdPnl4 = new Grid();
                 ColumnDefinition grdPnl4CDef1 = new ColumnDefinition();

@@ -1,4 +1,3 @@
-using ComboBoxTool;
 using Microsoft.Win32;
 using PointOfSale.Properties;
 using Ini;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Windows;
@@ -497,6 +498,71 @@ namespace PointOfSale
                 da.Fill(dataTablePersonnel);
             }
         }
+        private void LoadDB()
+        {
+            using (SQLiteConnection con = new SQLiteConnection(connectionString))
+            {
+                SQLiteCommand command = new SQLiteCommand(con);
+                con.Open();
+                command.CommandText = "SELECT * FROM [Items] WHERE NOT Status='Deleted'";
+                SQLiteDataAdapter da = new SQLiteDataAdapter(command);
+                DataTable items = new DataTable("Items");
+                da.Fill(items);
+                components = new string[items.Rows.Count, 11];
+                for (int i = 0; i < items.Rows.Count; i++)
+                {
+                    for (int j = 0; j < 11; j++) components[i, j] = items.Rows[i][j].ToString();
+                }
+
+                command.CommandText = "SELECT * FROM [Settings]";
+                DataTable table = new DataTable("Settings");
+                da.Fill(table);
+                Dictionary<string, string> settings = new Dictionary<string, string>();
+                foreach (DataRow row in table.Rows) settings[row["Key"].ToString()] = row["Value"].ToString();
+                decimalKey = settings["decimalKey"];
+                currency = settings["currency"];
+                cboxReceiptWidth = settings["cboxReceiptWidth"];
+                allowPersonnel = settings["allowPersonnel"] == "true";
+                txtReceiptCompany = settings["txtReceiptCompany"];
+                txtReceiptAdress = settings["txtReceiptAdress"];
+                txtReceiptOrderNo = settings["txtReceiptOrderNo"];
+                txtReceiptReceipt = settings["txtReceiptReceipt"];
+                txtReceiptDate = settings["txtReceiptDate"];
+                txtReceiptWaiter = settings["txtReceiptWaiter"];
+                txtReceiptTable = settings["txtReceiptTable"];
+                txtReceiptItem = settings["txtReceiptItem"];
+                txtReceiptQty = settings["txtReceiptQty"];
+                txtReceiptPrice = settings["txtReceiptPrice"];
+                txtReceiptSubTotal = settings["txtReceiptSubTotal"];
+                txtReceiptTotal = settings["txtReceiptTotal"];
+                txtReceiptVAT = settings["txtReceiptVAT"];
+                txtReceiptAdditional = settings["txtReceiptAdditional"];
+                VATOnly = settings["VATOnly"];
+                DiscountOnly = settings["DiscountOnly"];
+            }
+
+            if (File.Exists("imgc/logo.png"))
+            {
+                BitmapImage logo = new BitmapImage();
+                logo.BeginInit();
+                logo.CacheOption = BitmapCacheOption.OnLoad;
+                logo.UriSource = new Uri(Path.GetFullPath("imgc/logo.png"), UriKind.Absolute);
+                logo.EndInit();
+                imgPrint.Source = logo;
+            }
+            CreateControls();
+        }
+
+        private void UpdateDB(string sql)
+        {
+            using (SQLiteConnection con = new SQLiteConnection(connectionString))
+            {
+                SQLiteCommand command = new SQLiteCommand(sql, con);
+                con.Open();
+                command.ExecuteNonQuery();
+            }
+        }
+
         private void grdMainPOSSelect_MouseDown(object sender, MouseButtonEventArgs e)
         {
             grdMainPOSSelect.Visibility = Visibility.Collapsed;

@@ -1,0 +1,28 @@
+/*
+ * The admin panel's window. It is handed the registration state and the activation keys, and shows
+ * whether the program is registered.
+ */
+using System.Windows;
+
+namespace PointOfSale
+{
+    public partial class DesignItem : Window
+    {
+        public bool semiRegistration;
+        public bool fullRegistration;
+        public int activationKey1;
+        public int activationKey2;
+        public int activationKey3;
+        public int activationKey4;
+
+        public DesignItem()
+        {
+            InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            lblRegistration.Text = semiRegistration ? Properties.Resources.registered : Properties.Resources.unregistered;
+        }
+    }
+}
