@@ -34,9 +34,7 @@ namespace RedCorona.Net
 
 		public void Send(string text)
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(text);
-			lock (sendLock)
-				socket.Send(bytes);
+			Send(Encoding.UTF8.GetBytes(text));
 		}
 
 		internal void Send(byte[] bytes)
