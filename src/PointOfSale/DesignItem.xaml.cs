@@ -1,6 +1,7 @@
 /*
  * The admin panel's window. It is handed the registration state and the activation keys, and shows
- * whether the program is registered.
+ * whether the program is registered. When it closes, it enables the main window's Go to Admin button
+ * again.
  */
 using System.Windows;
 
@@ -23,6 +24,11 @@ namespace PointOfSale
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             lblRegistration.Text = semiRegistration ? Properties.Resources.registered : Properties.Resources.unregistered;
+        }
+
+        private void Window_Closed(object sender, System.EventArgs e)
+        {
+            ((MainPOS)Application.Current.MainWindow).btnTableLayoutGotoAdmin.IsEnabled = true;
         }
     }
 }

@@ -413,6 +413,7 @@ namespace PointOfSale
             // 3 - close with remote
 
             if (isMainPOS || remoteSelection == 1 || remoteSelection == 2)
+            {
                 using (var cn = new SQLiteConnection(connectionString))
                 {
                     SQLiteCommand cmd = new SQLiteCommand(cn);
@@ -495,6 +496,9 @@ namespace PointOfSale
                         }
                     }
                 }
+
+                refreshTables = true;
+            }
 
             if (isMainPOS) {
                 // Broadcast

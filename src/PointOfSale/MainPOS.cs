@@ -203,6 +203,7 @@ namespace PointOfSale
         {
             grdTableLayout.Visibility = Visibility.Hidden;
             orderID = "";
+            currentOrderWaiterID = activePersonnelID;
             grdOrderID.Visibility = Visibility.Collapsed; //daha kaydedilmedi
             grdOrderNo.Visibility = Visibility.Collapsed; //daha kaydedilmedi
         }
