@@ -1,7 +1,7 @@
 /*
- * The admin panel's window. It is handed the registration state and the activation keys, and shows
- * whether the program is registered. When it closes, it enables the main window's Go to Admin button
- * again.
+ * The admin panel's window. It is handed the registration state, the activation keys and the main's
+ * code for remotes, and shows whether the program is registered and that code. When it closes, it
+ * enables the main window's Go to Admin button again.
  */
 using System.Windows;
 
@@ -15,6 +15,7 @@ namespace PointOfSale
         public int activationKey2;
         public int activationKey3;
         public int activationKey4;
+        public string networkKey;
 
         public DesignItem()
         {
@@ -24,6 +25,7 @@ namespace PointOfSale
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             lblRegistration.Text = semiRegistration ? Properties.Resources.registered : Properties.Resources.unregistered;
+            lblNetworkKey.Text = Properties.Resources.remotePOS + ": " + networkKey;
         }
 
         private void Window_Closed(object sender, System.EventArgs e)

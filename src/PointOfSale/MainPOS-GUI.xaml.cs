@@ -150,7 +150,7 @@ namespace PointOfSale
                                 TextBlock VATAdd12 = new TextBlock() { Text = ((string[])TB.Tag)[4] + "%", TextAlignment = TextAlignment.Right, FontStyle = FontStyles.Italic };
                                 VATAdd12.SetValue(Grid.RowProperty, 1);
                                 VATAdd12.SetValue(Grid.ColumnProperty, 2);
-                                double vat = Convert.ToDouble(((string[])TB.Tag)[4]) * subtotal / 100;
+                                double vat = Convert.ToDouble(((string[])TB.Tag)[4].Replace(',', '.'), CultureInfo.InvariantCulture) * subtotal / 100;
                                 FullVAT = FullVAT + vat;
                                 TextBlock VATAdd13 = new TextBlock() { Text = MakeArrangementForPrice(vat), TextAlignment = TextAlignment.Right, FontStyle = FontStyles.Italic };
                                 VATAdd13.SetValue(Grid.RowProperty, 1);

@@ -28,13 +28,17 @@ namespace PointOfSale
     {
         public void ServerBroadcast(string message)
         {
-            try
+            // Only to the remotes that gave the main's code; one that can't be reached is dropped
+            foreach (ClientInfo remote in authenticatedRemotes.Keys)
             {
-                server.Broadcast(System.Text.Encoding.UTF8.GetBytes(message + "\nf&"));
-            }
-            catch
-            {
-
+                try
+                {
+                    remote.Send(message + "\nf&");
+                }
+                catch
+                {
+                    authenticatedRemotes.TryRemove(remote, out _);
+                }
             }
         }
 
@@ -84,7 +88,7 @@ namespace PointOfSale
             if (discountRatio != 0) disRatio = discountRatio.ToString();
 
             string note = "empty";
-            if (txtPaymentNote.Text != "") note = txtPaymentNote.Text;
+            if (txtPaymentNote.Text != "") note = Uri.EscapeDataString(txtPaymentNote.Text);
             string discount = "empty";
             if (disRatio != "") discount = disRatio;
 
@@ -141,11 +145,27 @@ namespace PointOfSale
         {
             if (incomingText.Substring(0, 4) == "vers")
             {
+                if (!string.Equals(incomingText.Substring(4), networkKey, StringComparison.OrdinalIgnoreCase))
+                {
+                    try
+                    {
+                        ci.Send("wkey\nf&");
+                    }
+                    catch
+                    {
+
+                    }
+                    return;
+                }
+                authenticatedRemotes[ci] = true;
                 ServerBroadcast("vers" + Assembly.GetExecutingAssembly().GetName().Version.ToString());
                 ServerBroadcast("lang" + language);
                 if (!fullRegistration)
                     ServerBroadcast("unrg");
             }
+            // A remote that has not given the main's code gets no answer
+            if (!authenticatedRemotes.ContainsKey(ci))
+                return;
             if (incomingText.Substring(0, 4) == "sync" || incomingText.Substring(0, 4) == "synk")
             {
                 if (incomingText.Substring(0, 4) == "synk")
@@ -275,7 +295,7 @@ namespace PointOfSale
                 client.Delimiter = "\nf&";
 
                 client.BeginReceive();
-                ClientBroadcast("vers");
+                ClientBroadcast("vers" + networkKey);
             }
             catch
             {
@@ -310,6 +330,10 @@ namespace PointOfSale
             if (incomingText.Substring(0, 4) == "unrg")
             {
                 remoteUnregistered = true;
+            }
+            if (incomingText.Substring(0, 4) == "wkey")
+            {
+                keyRefused = true;
             }
 
             if (incomingText.Substring(0, 4) == "img\\")

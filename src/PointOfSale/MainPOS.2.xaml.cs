@@ -307,7 +307,7 @@ namespace PointOfSale
                         cmd.ExecuteNonQuery();
 
                         if (notes == "") notes = "empty";
-                        msg = msg + "?item&" + "?" + item + "?" + count + "?" + notes;
+                        msg = msg + "?item&" + "?" + item + "?" + count + "?" + Uri.EscapeDataString(notes);
 
                         // Retrieve latest ID (which is OrdersItemsID)
                         cmd.Parameters.Clear();
@@ -379,7 +379,7 @@ namespace PointOfSale
                         }
 
                         if (notes == "") notes = "empty";
-                        msg = msg + "?item&" + "?" + item + "?" + count + "?" + notes;
+                        msg = msg + "?item&" + "?" + item + "?" + count + "?" + Uri.EscapeDataString(notes);
 
                         foreach (WrapPanel wp in FindVisualChildren<WrapPanel>(sp))
                         {
@@ -465,7 +465,7 @@ namespace PointOfSale
 
                                 string notes = "";
 
-                                if (fieldsInMessage[i + 3] != "empty") notes = fieldsInMessage[i + 3];
+                                if (fieldsInMessage[i + 3] != "empty") notes = Uri.UnescapeDataString(fieldsInMessage[i + 3]);
 
                                 cmd.CommandText = @"INSERT INTO [OrdersItems] (OrderID, ItemID, HowMany, Notes) VALUES (" +
                                 "@orderID, @itemID, @howMany, @notes)";
@@ -579,7 +579,7 @@ namespace PointOfSale
 
                                 string notes = "";
 
-                                if (fieldsInMessage[i + 3] != "empty") notes = fieldsInMessage[i + 3];
+                                if (fieldsInMessage[i + 3] != "empty") notes = Uri.UnescapeDataString(fieldsInMessage[i + 3]);
 
                                 cmd.CommandText = @"INSERT INTO [OrdersItems] (OrderID, ItemID, HowMany, Notes) VALUES (" +
                                 "@orderID, @itemID, @howMany, @notes)";
@@ -652,7 +652,7 @@ namespace PointOfSale
                     string[] fieldsInMessage = message.Split(delimiter);
 
                     string notes = "";
-                    if (fieldsInMessage[4] != "empty") notes = fieldsInMessage[4];
+                    if (fieldsInMessage[4] != "empty") notes = Uri.UnescapeDataString(fieldsInMessage[4]);
 
                     string discount = "";
                     if (fieldsInMessage[6] != "empty") discount = fieldsInMessage[6];

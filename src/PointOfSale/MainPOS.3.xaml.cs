@@ -97,6 +97,10 @@ namespace PointOfSale
         private bool remoteUnregistered;
         private volatile bool refreshTables;
         private volatile bool refreshOrderScreen;
+        private volatile bool keyRefused;
+        // The code that a remote gives in its "vers" message: the main's own, or the one typed on a remote
+        private string networkKey;
+        private ConcurrentDictionary<ClientInfo, bool> authenticatedRemotes = new ConcurrentDictionary<ClientInfo, bool>();
         private int prepID;
 
         // The registration
@@ -138,6 +142,8 @@ namespace PointOfSale
             IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
             language = ini.IniReadValue("Settings", "Language");
             if (language == "") language = "no";
+            networkKey = ini.IniReadValue("Settings", "NetworkKey");
+            txtRemoteConnectionKey.Text = networkKey;
 
             CheckRegistration();
             SetAdminRecoveryPassword();
@@ -162,6 +168,12 @@ namespace PointOfSale
                 TextBlock order = new TextBlock { Text = orderID, Margin = new Thickness(20) };
                 order.MouseDown += OrderScreenPreparing_MouseDown;
                 wrapOrderScreenPreparing.Children.Add(order);
+            }
+            if (keyRefused)
+            {
+                keyRefused = false;
+                btnRemoteClientConnect.IsEnabled = true;
+                lblNetworkError.Visibility = Visibility.Visible;
             }
         }
 

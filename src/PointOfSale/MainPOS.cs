@@ -217,6 +217,7 @@ namespace PointOfSale
             di.activationKey2 = activationKey2;
             di.activationKey3 = activationKey3;
             di.activationKey4 = activationKey4;
+            di.networkKey = networkKey;
             di.Show();
             btnTableLayoutGotoAdmin.IsEnabled = false;
         }

@@ -266,7 +266,7 @@ namespace PointOfSale
         {
            
 
-            string output = incoming.ToString();
+            string output = Math.Round(incoming, 2, MidpointRounding.AwayFromZero).ToString();
 
 
 

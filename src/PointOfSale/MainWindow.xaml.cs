@@ -16,6 +16,7 @@ using System.Windows.Threading;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Security.Permissions;
+using Ini;
 
 namespace PointOfSale
 {
@@ -279,12 +280,12 @@ namespace PointOfSale
                     Directory.CreateDirectory("data");
                 }
                 File.Copy("setup/config.db", "data/config.db", true);                       
-                File.Copy("setup/db.db", "data/db.db", true);
-                File.Copy("setup/tableLayout.xml", "data/tableLayout.xml", true);
+                if (!File.Exists("data/db.db")) File.Copy("setup/db.db", "data/db.db", true);
+                if (!File.Exists("data/tableLayout.xml")) File.Copy("setup/tableLayout.xml", "data/tableLayout.xml", true);
 
                 string[] filePaths = Directory.GetFiles(@"setup/img");
                 foreach (string file in filePaths){
-                    File.Copy(file, file.Replace("setup/img", "img"), true);                    
+                    if (!File.Exists(file.Replace("setup/img", "img"))) File.Copy(file, file.Replace("setup/img", "img"), true);                    
                 }
             }
             if (!File.Exists("data/db.db"))
@@ -394,6 +395,14 @@ namespace PointOfSale
 
         private void EnteredToMainPOS()
         {
+            if (networkKey == "")
+            {
+                byte[] key = new byte[6];
+                using (var random = new System.Security.Cryptography.RNGCryptoServiceProvider()) random.GetBytes(key);
+                networkKey = BitConverter.ToString(key).Replace("-", "");
+                IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+                ini.IniWriteValue("Settings", "NetworkKey", networkKey);
+            }
             grdFirstConfiguration.Visibility = Visibility.Hidden;
             grdRemoteConnection.Visibility = Visibility.Hidden;
             grdSelectRemoteOptions.Visibility = Visibility.Hidden;
@@ -482,6 +491,9 @@ namespace PointOfSale
                 command.Parameters.AddWithValue("@ip", txtRemoteConnectionIP.Text);
                 command.ExecuteNonQuery();
             }
+            networkKey = txtRemoteConnectionKey.Text;
+            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+            ini.IniWriteValue("Settings", "NetworkKey", networkKey);
             btnRemoteClientConnect.IsEnabled = false;
             StartClient();            
         }
@@ -668,8 +680,9 @@ namespace PointOfSale
                     
                 }                
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
     }
