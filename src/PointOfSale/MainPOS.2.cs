@@ -28,17 +28,14 @@ namespace PointOfSale
     {
         public void ServerBroadcast(string message)
         {
-            // Only to the remotes that gave the main's code; one that can't be reached is dropped
-            foreach (ClientInfo remote in authenticatedRemotes.Keys)
+            try
             {
-                try
-                {
-                    remote.Send(message + "\nf&");
-                }
-                catch
-                {
-                    authenticatedRemotes.TryRemove(remote, out _);
-                }
+                // Only to the remotes that gave the main's code
+                server.Broadcast(System.Text.Encoding.UTF8.GetBytes(message + "\nf&"), authenticatedRemotes.ContainsKey);
+            }
+            catch
+            {
+
             }
         }
 

@@ -71,9 +71,11 @@ namespace RedCorona.Tests
         {
             var atServer = new BlockingCollection<string>();
             int connected = 0;
+            var kept = new BlockingCollection<ClientInfo>();
             int port = FreePort();
             Server server = new Server(port, (serv, client) =>
             {
+                kept.Add(client);
                 client.Delimiter = Delimiter;
                 client.OnRead += (ci, text) => atServer.Add(text);
                 return Interlocked.Increment(ref connected) != 2;
@@ -97,6 +99,12 @@ namespace RedCorona.Tests
 
             Assert.Equal("syok", Next(atKitchen));
             Assert.Equal("syok", Next(atWaiter));
+
+            // a filtered broadcast, as the main sends only to the remotes that gave its code
+            ClientInfo kitchenAtServer = kept.First();
+            server.Broadcast(Encoding.UTF8.GetBytes("unrg" + Delimiter), ci => ci == kitchenAtServer);
+            Assert.Equal("unrg", Next(atKitchen));
+            Assert.False(atWaiter.TryTake(out _, 300));
         }
 
         public static IEnumerable<object[]> Framings()

@@ -1,6 +1,7 @@
 /*
  * A TCP server: listens on a port on every interface, hands each new client to a ClientEvent
- * handler, keeps and reads from the clients that it accepts, and broadcasts bytes to them.
+ * handler, keeps and reads from the clients that it accepts, and broadcasts bytes to them all or to
+ * those that a filter picks.
  */
 using System;
 using System.Collections.Generic;
@@ -24,13 +25,15 @@ namespace RedCorona.Net
 			listener.BeginAccept(AcceptCallback, null);
 		}
 
-		public void Broadcast(byte[] bytes)
+		public void Broadcast(byte[] bytes, Predicate<ClientInfo> to = null)
 		{
 			ClientInfo[] kept;
 			lock (clients)
 				kept = clients.ToArray();
 			foreach (ClientInfo client in kept)
 			{
+				if (to != null && !to(client))
+					continue;
 				try
 				{
 					client.Send(bytes);
