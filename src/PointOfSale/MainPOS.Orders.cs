@@ -97,40 +97,40 @@ namespace PointOfSale
             };
             receiptTableLabel.SetValue(Grid.RowProperty, 4);
 
-            TextBlock orderNoTextBox = new TextBlock
+            TextBlock orderNoTextBlock = new TextBlock
             {
                 Text = GetOrderNo(orderID)
             };
-            orderNoTextBox.SetValue(Grid.RowProperty, 0);
-            orderNoTextBox.SetValue(Grid.ColumnProperty, 1);
+            orderNoTextBlock.SetValue(Grid.RowProperty, 0);
+            orderNoTextBlock.SetValue(Grid.ColumnProperty, 1);
 
-            TextBlock orderIDTextBox = new TextBlock
+            TextBlock orderIDTextBlock = new TextBlock
             {
                 Text = orderID
             };
-            orderIDTextBox.SetValue(Grid.RowProperty, 1);
-            orderIDTextBox.SetValue(Grid.ColumnProperty, 1);
+            orderIDTextBlock.SetValue(Grid.RowProperty, 1);
+            orderIDTextBlock.SetValue(Grid.ColumnProperty, 1);
 
-            TextBlock dateTimeTextBox = new TextBlock
+            TextBlock dateTimeTextBlock = new TextBlock
             {
                 Text = DateTime.FromFileTime(Convert.ToInt64(lastDateTime)).ToString()
             };
-            dateTimeTextBox.SetValue(Grid.RowProperty, 2);
-            dateTimeTextBox.SetValue(Grid.ColumnProperty, 1);
+            dateTimeTextBlock.SetValue(Grid.RowProperty, 2);
+            dateTimeTextBlock.SetValue(Grid.ColumnProperty, 1);
 
-            TextBlock waiterTextBox = new TextBlock
+            TextBlock waiterTextBlock = new TextBlock
             {
                 Text = lastWaiter
             };
-            waiterTextBox.SetValue(Grid.RowProperty, 3);
-            waiterTextBox.SetValue(Grid.ColumnProperty, 1);
+            waiterTextBlock.SetValue(Grid.RowProperty, 3);
+            waiterTextBlock.SetValue(Grid.ColumnProperty, 1);
 
-            TextBlock tableTextBox = new TextBlock
+            TextBlock tableTextBlock = new TextBlock
             {
                 Text = lastTable
             };
-            tableTextBox.SetValue(Grid.RowProperty, 4);
-            tableTextBox.SetValue(Grid.ColumnProperty, 1);
+            tableTextBlock.SetValue(Grid.RowProperty, 4);
+            tableTextBlock.SetValue(Grid.ColumnProperty, 1);
 
             receiptDataGrid.Children.Add(receiptOrderNoLabel);
             receiptDataGrid.Children.Add(receiptNoLabel);
@@ -138,11 +138,11 @@ namespace PointOfSale
             receiptDataGrid.Children.Add(receiptWaiterLabel);
             receiptDataGrid.Children.Add(receiptTableLabel);
 
-            receiptDataGrid.Children.Add(orderNoTextBox);
-            receiptDataGrid.Children.Add(orderIDTextBox);
-            receiptDataGrid.Children.Add(dateTimeTextBox);
-            receiptDataGrid.Children.Add(waiterTextBox);
-            receiptDataGrid.Children.Add(tableTextBox);
+            receiptDataGrid.Children.Add(orderNoTextBlock);
+            receiptDataGrid.Children.Add(orderIDTextBlock);
+            receiptDataGrid.Children.Add(dateTimeTextBlock);
+            receiptDataGrid.Children.Add(waiterTextBlock);
+            receiptDataGrid.Children.Add(tableTextBlock);
 
             Line dataLine = new Line
             {
@@ -312,7 +312,7 @@ namespace PointOfSale
                         // Retrieve latest ID (which is OrdersItemsID)
                         cmd.Parameters.Clear();
                         cmd.CommandText = "SELECT last_insert_rowid()";
-                        long odkeyItem = (long)cmd.ExecuteScalar();
+                        long ordersItemsID = (long)cmd.ExecuteScalar();
 
                         foreach (WrapPanel wp in FindVisualChildren<WrapPanel>(sp))
                         {
@@ -321,7 +321,7 @@ namespace PointOfSale
                                 cmd.CommandText = @"INSERT INTO [OrdersItemsSpecs] (OrdersItemsID, SpecsID) VALUES (" +
                                 "@ordersItemsID, @specsID)";
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.AddWithValue("@ordersItemsID", odkeyItem);
+                                cmd.Parameters.AddWithValue("@ordersItemsID", ordersItemsID);
                                 cmd.Parameters.AddWithValue("@specsID", _tb.Tag.ToString());
                                 cmd.ExecuteNonQuery();
 
@@ -479,7 +479,7 @@ namespace PointOfSale
                                 // Retrieve latest ID (which is OrdersItemsID)
                                 cmd.Parameters.Clear();
                                 cmd.CommandText = "SELECT last_insert_rowid()";
-                                long odkeyItem = (long)cmd.ExecuteScalar();
+                                long ordersItemsID = (long)cmd.ExecuteScalar();
 
                                 int max = 0;
                                 if (last) max = fieldsInMessage.Length; else max = nextItem;
@@ -488,7 +488,7 @@ namespace PointOfSale
                                     cmd.CommandText = @"INSERT INTO [OrdersItemsSpecs] (OrdersItemsID, SpecsID) VALUES (" +
                                     "@ordersItemsID, @specsID)";
                                     cmd.Parameters.Clear();
-                                    cmd.Parameters.AddWithValue("@ordersItemsID", odkeyItem);
+                                    cmd.Parameters.AddWithValue("@ordersItemsID", ordersItemsID);
                                     cmd.Parameters.AddWithValue("@specsID", fieldsInMessage[j]);
                                     cmd.ExecuteNonQuery();
                                 }
@@ -593,7 +593,7 @@ namespace PointOfSale
                                 // Retrieve latest ID (which is OrdersItemsID)
                                 cmd.Parameters.Clear();
                                 cmd.CommandText = "SELECT last_insert_rowid()";
-                                long odkeyItem = (long)cmd.ExecuteScalar();
+                                long ordersItemsID = (long)cmd.ExecuteScalar();
 
                                 int max = 0;
                                 if (last) max = fieldsInMessage.Length; else max = nextItem;
@@ -602,7 +602,7 @@ namespace PointOfSale
                                     cmd.CommandText = @"INSERT INTO [OrdersItemsSpecs] (OrdersItemsID, SpecsID) VALUES (" +
                                     "@ordersItemsID, @specsID)";
                                     cmd.Parameters.Clear();
-                                    cmd.Parameters.AddWithValue("@ordersItemsID", odkeyItem);
+                                    cmd.Parameters.AddWithValue("@ordersItemsID", ordersItemsID);
                                     cmd.Parameters.AddWithValue("@specsID", fieldsInMessage[j]);
                                     cmd.ExecuteNonQuery();
                                 }

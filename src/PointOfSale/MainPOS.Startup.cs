@@ -21,7 +21,7 @@ using Ini;
 namespace PointOfSale
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for MainPOS.xaml
     /// </summary>
     public partial class MainPOS : Window
     {
@@ -308,8 +308,8 @@ namespace PointOfSale
 
                 if (dt.Rows[2][2].ToString() == "0")
                 {
-                    WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-                    bool hasAdministrativeRight = pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+                    WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+                    bool hasAdministrativeRight = principal.IsInRole(WindowsBuiltInRole.Administrator);
                     if (!hasAdministrativeRight)
                     {
                         Hide();
@@ -654,14 +654,14 @@ namespace PointOfSale
             try
             {
                 var loadedXML = XDocument.Load(fileName);                
-                foreach (var user in loadedXML.Root.Elements())
+                foreach (var table in loadedXML.Root.Elements())
                 {                    
-                    string location = user.Attribute("where").Value;
-                    string name = user.Attribute("name").Value;
-                    string width = user.Attribute("width").Value;
-                    string height = user.Attribute("height").Value;
-                    string left = user.Attribute("left").Value;
-                    string top = user.Attribute("top").Value;
+                    string location = table.Attribute("where").Value;
+                    string name = table.Attribute("name").Value;
+                    string width = table.Attribute("width").Value;
+                    string height = table.Attribute("height").Value;
+                    string left = table.Attribute("left").Value;
+                    string top = table.Attribute("top").Value;
                     Grid grd = new Grid();
                     foreach (TabItem item in tabTableLayout.Items)
                     {

@@ -63,43 +63,43 @@ namespace PointOfSale
                     g.ColumnDefinitions.Add(c1);
                     g.ColumnDefinitions.Add(c2);
 
-                    TextBlock txt0024 = new TextBlock() { Text = Properties.Resources.orderNO, FontSize = 14, Foreground = (Brush)Brushes.White };
-                    TextBlock txt002A = new TextBlock() { Text = Properties.Resources.orderID, FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt002A.SetValue(Grid.RowProperty, 1);
-                    TextBlock txt002Y = new TextBlock() { Text = Properties.Resources.table, FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt002Y.SetValue(Grid.RowProperty, 2);
-                    TextBlock txt003A = new TextBlock() { Text = Properties.Resources.personnel, FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt003A.SetValue(Grid.RowProperty, 3);
-                    TextBlock txt004A = new TextBlock() { Text = Properties.Resources.openedAt, FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt004A.SetValue(Grid.RowProperty, 4);
+                    TextBlock txtOrderNoLabel = new TextBlock() { Text = Properties.Resources.orderNO, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtOrderIDLabel = new TextBlock() { Text = Properties.Resources.orderID, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtOrderIDLabel.SetValue(Grid.RowProperty, 1);
+                    TextBlock txtTableLabel = new TextBlock() { Text = Properties.Resources.table, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtTableLabel.SetValue(Grid.RowProperty, 2);
+                    TextBlock txtPersonnelLabel = new TextBlock() { Text = Properties.Resources.personnel, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtPersonnelLabel.SetValue(Grid.RowProperty, 3);
+                    TextBlock txtOpenedAtLabel = new TextBlock() { Text = Properties.Resources.openedAt, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtOpenedAtLabel.SetValue(Grid.RowProperty, 4);
 
-                    TextBlock txt005A = new TextBlock() { Text = GetOrderNo(tableOrders.Rows[i]["OrderID"].ToString()), FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt005A.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txt006A = new TextBlock() { Text = tableOrders.Rows[i]["OrderID"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt006A.SetValue(Grid.RowProperty, 1);
-                    txt006A.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txt007A = new TextBlock() { Text = tableOrders.Rows[i]["TableNo"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt007A.SetValue(Grid.RowProperty, 2);
-                    txt007A.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txt008A = new TextBlock() { Text = tableOrders.Rows[i]["Name"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt008A.SetValue(Grid.RowProperty, 3);
-                    txt008A.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txt009A = new TextBlock() { Text = DateTime.FromFileTime(Convert.ToInt64(tableOrders.Rows[i]["OpenedAt"].ToString())).ToShortTimeString(), FontSize = 14, Foreground = (Brush)Brushes.White };
-                    txt009A.SetValue(Grid.RowProperty, 4);
-                    txt009A.SetValue(Grid.ColumnProperty, 1);
+                    TextBlock txtOrderNoValue = new TextBlock() { Text = GetOrderNo(tableOrders.Rows[i]["OrderID"].ToString()), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtOrderNoValue.SetValue(Grid.ColumnProperty, 1);
+                    TextBlock txtOrderIDValue = new TextBlock() { Text = tableOrders.Rows[i]["OrderID"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtOrderIDValue.SetValue(Grid.RowProperty, 1);
+                    txtOrderIDValue.SetValue(Grid.ColumnProperty, 1);
+                    TextBlock txtTableValue = new TextBlock() { Text = tableOrders.Rows[i]["TableNo"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtTableValue.SetValue(Grid.RowProperty, 2);
+                    txtTableValue.SetValue(Grid.ColumnProperty, 1);
+                    TextBlock txtPersonnelValue = new TextBlock() { Text = tableOrders.Rows[i]["Name"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtPersonnelValue.SetValue(Grid.RowProperty, 3);
+                    txtPersonnelValue.SetValue(Grid.ColumnProperty, 1);
+                    TextBlock txtOpenedAtValue = new TextBlock() { Text = DateTime.FromFileTime(Convert.ToInt64(tableOrders.Rows[i]["OpenedAt"].ToString())).ToShortTimeString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    txtOpenedAtValue.SetValue(Grid.RowProperty, 4);
+                    txtOpenedAtValue.SetValue(Grid.ColumnProperty, 1);
 
-                    g.Children.Add(txt0024);
-                    g.Children.Add(txt005A);
+                    g.Children.Add(txtOrderNoLabel);
+                    g.Children.Add(txtOrderNoValue);
                     
-                    g.Children.Add(txt002A);
-                    g.Children.Add(txt002Y);
-                    g.Children.Add(txt003A);
-                    g.Children.Add(txt004A);
+                    g.Children.Add(txtOrderIDLabel);
+                    g.Children.Add(txtTableLabel);
+                    g.Children.Add(txtPersonnelLabel);
+                    g.Children.Add(txtOpenedAtLabel);
 
-                    g.Children.Add(txt006A);
-                    g.Children.Add(txt007A);
-                    g.Children.Add(txt008A);
-                    g.Children.Add(txt009A);
+                    g.Children.Add(txtOrderIDValue);
+                    g.Children.Add(txtTableValue);
+                    g.Children.Add(txtPersonnelValue);
+                    g.Children.Add(txtOpenedAtValue);
                     
 
                     grdTableLayoutOrderList.Children.Add(g);
@@ -112,10 +112,10 @@ namespace PointOfSale
         {
             foreach (TabItem tabItem in this.tabTableLayout.Items)
             {
-                Grid sPanel = new Grid();
-                sPanel = (Grid)tabItem.Content;
+                Grid tabGrid = new Grid();
+                tabGrid = (Grid)tabItem.Content;
 
-                foreach (StackPanel p in FindVisualChildren<StackPanel>(sPanel))
+                foreach (StackPanel p in FindVisualChildren<StackPanel>(tabGrid))
                 {
                     foreach (TextBlock txt in FindVisualChildren<TextBlock>(p))
                     {
@@ -140,10 +140,10 @@ namespace PointOfSale
 
                 foreach (TabItem tabItem in this.tabTableLayout.Items)
                 {
-                    Grid sPanel = new Grid();
-                    sPanel = (Grid)tabItem.Content;
+                    Grid tabGrid = new Grid();
+                    tabGrid = (Grid)tabItem.Content;
                     StackPanel s = new StackPanel();
-                    foreach (StackPanel p in FindVisualChildren<StackPanel>(sPanel))
+                    foreach (StackPanel p in FindVisualChildren<StackPanel>(tabGrid))
                     {
                         s = p;
                         s.Background = (Brush)Brushes.DarkGray;
@@ -153,12 +153,12 @@ namespace PointOfSale
                 {
                     foreach (TabItem tabItem in this.tabTableLayout.Items)
                     {
-                        Grid sPanel = new Grid();
-                        sPanel = (Grid)tabItem.Content;
+                        Grid tabGrid = new Grid();
+                        tabGrid = (Grid)tabItem.Content;
 
                         StackPanel s = new StackPanel();
 
-                        foreach (StackPanel p in FindVisualChildren<StackPanel>(sPanel))
+                        foreach (StackPanel p in FindVisualChildren<StackPanel>(tabGrid))
                         {
                             s = p;
                             foreach (TextBlock txt in FindVisualChildren<TextBlock>(p))

@@ -30,42 +30,42 @@ namespace PointOfSale
 
                 string itemID = "";
 
-                foreach (var element in FindVisualChildren<Grid>(stackPanelFromList))
+                foreach (var grid in FindVisualChildren<Grid>(stackPanelFromList))
                 {
-                    foreach (var element2 in FindVisualChildren<TextBlock>(element))
+                    foreach (var txt in FindVisualChildren<TextBlock>(grid))
                     {
 
-                        if (element2.Name == "item")
+                        if (txt.Name == "item")
                         {
-                            txtOrderDialogItem.Text = element2.Text.ToString();
-                            GetSpecsFromDB(element2.Tag.ToString());
-                            itemID = element2.Tag.ToString();
+                            txtOrderDialogItem.Text = txt.Text.ToString();
+                            GetSpecsFromDB(txt.Tag.ToString());
+                            itemID = txt.Tag.ToString();
                         }
 
-                        if (element2.Name == "count")
+                        if (txt.Name == "count")
                         {
-                            txtOrderDialogDefaultValue.Text = element2.Text.ToString();
-                            unitDefaultValue = ((string[])element2.Tag)[0];
-                            unitIncrementValue = ((string[])element2.Tag)[1];
+                            txtOrderDialogDefaultValue.Text = txt.Text.ToString();
+                            unitDefaultValue = ((string[])txt.Tag)[0];
+                            unitIncrementValue = ((string[])txt.Tag)[1];
 
                         }
 
                     }
                 }
 
-                foreach (var element in FindVisualChildren<TextBlock>(stackPanelFromList))
+                foreach (var txt in FindVisualChildren<TextBlock>(stackPanelFromList))
                 {
-                    txtOrderDialogNote.Text = element.Text;
+                    txtOrderDialogNote.Text = txt.Text;
                 }
 
-                foreach (var element in FindVisualChildren<WrapPanel>(stackPanelFromList))
+                foreach (var wrapPanel in FindVisualChildren<WrapPanel>(stackPanelFromList))
                 {
-                    foreach (var element2 in FindVisualChildren<TextBlock>(element))
+                    foreach (var txt in FindVisualChildren<TextBlock>(wrapPanel))
                     {
 
-                        foreach (var element3 in FindVisualChildren<CheckBox>(pnlOrderSpecs))
+                        foreach (var checkBox in FindVisualChildren<CheckBox>(pnlOrderSpecs))
                         {
-                            if (element2.Text == element3.Content.ToString()) element3.IsChecked = true;
+                            if (txt.Text == checkBox.Content.ToString()) checkBox.IsChecked = true;
                         }
                     }
                 }
