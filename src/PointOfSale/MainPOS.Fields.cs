@@ -139,7 +139,7 @@ namespace PointOfSale
 
         private void WindowMainPOS_Loaded(object sender, RoutedEventArgs e)
         {
-            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Settings.ini");
             language = ini.IniReadValue("Settings", "Language");
             if (language == "") language = "no";
             networkKey = ini.IniReadValue("Settings", "NetworkKey");

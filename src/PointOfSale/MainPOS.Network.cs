@@ -320,7 +320,7 @@ namespace PointOfSale
             {
                 if (incomingText.Substring(4) != "no")
                 {
-                    IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+                    IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Settings.ini");
                     ini.IniWriteValue("Settings", "Language", incomingText.Substring(4));
                 }
             }
@@ -473,10 +473,10 @@ namespace PointOfSale
         {
             if (isMainPOS)
             {
-                if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Backup"))
-                    Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Backup");
+                if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Backup"))
+                    Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Backup");
 
-                File.Copy("data/db.db", Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Backup\\db.db", true);
+                File.Copy("data/db.db", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Backup\\db.db", true);
             }
 
         }
@@ -660,7 +660,7 @@ namespace PointOfSale
         private void LblAdminRecovery_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Write the string to a file.
-            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Settings.ini");
 
             if (ini.IniReadValue("Settings", "Serial") == "")
             {
@@ -688,7 +688,7 @@ namespace PointOfSale
         {
 
             // Write the string to a file.
-            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Settings.ini");
 
             if (ini.IniReadValue("Settings", "Serial") == "")
             {

@@ -286,7 +286,7 @@ namespace PointOfSale
                             foreach (TextBlock tb in FindVisualChildren<TextBlock>(grid))
                             {
                                 if (tb.Name == "item") item = tb.Tag.ToString();
-                                if (tb.Name == "count") count = tb.Text.ToString();
+                                if (tb.Name == "count") count = tb.Text;
                             }
                         }
 
@@ -369,7 +369,7 @@ namespace PointOfSale
                             foreach (TextBlock tb in FindVisualChildren<TextBlock>(grid))
                             {
                                 if (tb.Name == "item") item = tb.Tag.ToString();
-                                if (tb.Name == "count") count = tb.Text.ToString();
+                                if (tb.Name == "count") count = tb.Text;
                             }
                         }
 

@@ -225,7 +225,7 @@ namespace PointOfSale
                 fTotal = discountRatio * fTotal / 100;
                 string discont13 = MakeArrangementForPrice(fTotal);
 
-                TextBlock discont14 = new TextBlock() { Text = "-" + discont13.ToString(), TextAlignment = TextAlignment.Right };
+                TextBlock discont14 = new TextBlock() { Text = "-" + discont13, TextAlignment = TextAlignment.Right };
                 discont14.SetValue(Grid.ColumnProperty, 2);
                 grdPnl6.Children.Add(discont11);
                 grdPnl6.Children.Add(discont12);

@@ -290,9 +290,9 @@ namespace PointOfSale
             }
             if (!File.Exists("data/db.db"))
             {
-                if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Backup\\db.db"))
+                if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Backup\\db.db"))
                 {
-                    File.Copy(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Backup\\db.db", "data/db.db", true);
+                    File.Copy(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Backup\\db.db", "data/db.db", true);
                 }
                 else File.Copy("setup/db.db", "data/db.db", true);
             }
@@ -400,7 +400,7 @@ namespace PointOfSale
                 byte[] key = new byte[6];
                 using (var random = new System.Security.Cryptography.RNGCryptoServiceProvider()) random.GetBytes(key);
                 networkKey = BitConverter.ToString(key).Replace("-", "");
-                IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+                IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Settings.ini");
                 ini.IniWriteValue("Settings", "NetworkKey", networkKey);
             }
             grdFirstConfiguration.Visibility = Visibility.Hidden;
@@ -492,7 +492,7 @@ namespace PointOfSale
                 command.ExecuteNonQuery();
             }
             networkKey = txtRemoteConnectionKey.Text;
-            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString() + "\\Evvidex POS\\Settings.ini");
+            IniFile ini = new IniFile(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Evvidex POS\\Settings.ini");
             ini.IniWriteValue("Settings", "NetworkKey", networkKey);
             btnRemoteClientConnect.IsEnabled = false;
             StartClient();            

@@ -21,7 +21,7 @@ namespace PointOfSale
             string table = "";
             foreach (TextBlock txt in FindVisualChildren<TextBlock>(s))
             {
-                txt.Background = (Brush)Brushes.DarkGreen;
+                txt.Background = Brushes.DarkGreen;
                 table = txt.Text;
                 lastTable = table;
             }
@@ -42,7 +42,7 @@ namespace PointOfSale
                 {
                     Grid g = new Grid();
                     g.Margin = new Thickness(5, 20, 5, 0);
-                    g.Background = (Brush)Brushes.DarkBlue;
+                    g.Background = Brushes.DarkBlue;
                     g.MouseDown += new MouseButtonEventHandler(TableLayoutOrderListMouseDown);
 
                     RowDefinition r1 = new RowDefinition();
@@ -63,28 +63,28 @@ namespace PointOfSale
                     g.ColumnDefinitions.Add(c1);
                     g.ColumnDefinitions.Add(c2);
 
-                    TextBlock txtOrderNoLabel = new TextBlock() { Text = Properties.Resources.orderNO, FontSize = 14, Foreground = (Brush)Brushes.White };
-                    TextBlock txtOrderIDLabel = new TextBlock() { Text = Properties.Resources.orderID, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtOrderNoLabel = new TextBlock() { Text = Properties.Resources.orderNO, FontSize = 14, Foreground = Brushes.White };
+                    TextBlock txtOrderIDLabel = new TextBlock() { Text = Properties.Resources.orderID, FontSize = 14, Foreground = Brushes.White };
                     txtOrderIDLabel.SetValue(Grid.RowProperty, 1);
-                    TextBlock txtTableLabel = new TextBlock() { Text = Properties.Resources.table, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtTableLabel = new TextBlock() { Text = Properties.Resources.table, FontSize = 14, Foreground = Brushes.White };
                     txtTableLabel.SetValue(Grid.RowProperty, 2);
-                    TextBlock txtPersonnelLabel = new TextBlock() { Text = Properties.Resources.personnel, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtPersonnelLabel = new TextBlock() { Text = Properties.Resources.personnel, FontSize = 14, Foreground = Brushes.White };
                     txtPersonnelLabel.SetValue(Grid.RowProperty, 3);
-                    TextBlock txtOpenedAtLabel = new TextBlock() { Text = Properties.Resources.openedAt, FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtOpenedAtLabel = new TextBlock() { Text = Properties.Resources.openedAt, FontSize = 14, Foreground = Brushes.White };
                     txtOpenedAtLabel.SetValue(Grid.RowProperty, 4);
 
-                    TextBlock txtOrderNoValue = new TextBlock() { Text = GetOrderNo(tableOrders.Rows[i]["OrderID"].ToString()), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtOrderNoValue = new TextBlock() { Text = GetOrderNo(tableOrders.Rows[i]["OrderID"].ToString()), FontSize = 14, Foreground = Brushes.White };
                     txtOrderNoValue.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txtOrderIDValue = new TextBlock() { Text = tableOrders.Rows[i]["OrderID"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtOrderIDValue = new TextBlock() { Text = tableOrders.Rows[i]["OrderID"].ToString(), FontSize = 14, Foreground = Brushes.White };
                     txtOrderIDValue.SetValue(Grid.RowProperty, 1);
                     txtOrderIDValue.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txtTableValue = new TextBlock() { Text = tableOrders.Rows[i]["TableNo"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtTableValue = new TextBlock() { Text = tableOrders.Rows[i]["TableNo"].ToString(), FontSize = 14, Foreground = Brushes.White };
                     txtTableValue.SetValue(Grid.RowProperty, 2);
                     txtTableValue.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txtPersonnelValue = new TextBlock() { Text = tableOrders.Rows[i]["Name"].ToString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtPersonnelValue = new TextBlock() { Text = tableOrders.Rows[i]["Name"].ToString(), FontSize = 14, Foreground = Brushes.White };
                     txtPersonnelValue.SetValue(Grid.RowProperty, 3);
                     txtPersonnelValue.SetValue(Grid.ColumnProperty, 1);
-                    TextBlock txtOpenedAtValue = new TextBlock() { Text = DateTime.FromFileTime(Convert.ToInt64(tableOrders.Rows[i]["OpenedAt"].ToString())).ToShortTimeString(), FontSize = 14, Foreground = (Brush)Brushes.White };
+                    TextBlock txtOpenedAtValue = new TextBlock() { Text = DateTime.FromFileTime(Convert.ToInt64(tableOrders.Rows[i]["OpenedAt"].ToString())).ToShortTimeString(), FontSize = 14, Foreground = Brushes.White };
                     txtOpenedAtValue.SetValue(Grid.RowProperty, 4);
                     txtOpenedAtValue.SetValue(Grid.ColumnProperty, 1);
 
@@ -112,14 +112,13 @@ namespace PointOfSale
         {
             foreach (TabItem tabItem in this.tabTableLayout.Items)
             {
-                Grid tabGrid = new Grid();
-                tabGrid = (Grid)tabItem.Content;
+                Grid tabGrid = (Grid)tabItem.Content;
 
                 foreach (StackPanel p in FindVisualChildren<StackPanel>(tabGrid))
                 {
                     foreach (TextBlock txt in FindVisualChildren<TextBlock>(p))
                     {
-                        txt.Background = (Brush)Brushes.Transparent;
+                        txt.Background = Brushes.Transparent;
                     }
                 }
             }
@@ -140,32 +139,25 @@ namespace PointOfSale
 
                 foreach (TabItem tabItem in this.tabTableLayout.Items)
                 {
-                    Grid tabGrid = new Grid();
-                    tabGrid = (Grid)tabItem.Content;
-                    StackPanel s = new StackPanel();
+                    Grid tabGrid = (Grid)tabItem.Content;
                     foreach (StackPanel p in FindVisualChildren<StackPanel>(tabGrid))
                     {
-                        s = p;
-                        s.Background = (Brush)Brushes.DarkGray;
+                        p.Background = Brushes.DarkGray;
                     }
                 }
                 for (int x = 0; x < table.Rows.Count; x++)
                 {
                     foreach (TabItem tabItem in this.tabTableLayout.Items)
                     {
-                        Grid tabGrid = new Grid();
-                        tabGrid = (Grid)tabItem.Content;
-
-                        StackPanel s = new StackPanel();
+                        Grid tabGrid = (Grid)tabItem.Content;
 
                         foreach (StackPanel p in FindVisualChildren<StackPanel>(tabGrid))
                         {
-                            s = p;
                             foreach (TextBlock txt in FindVisualChildren<TextBlock>(p))
                             {
                                 if (table.Rows[x]["TableNo"].ToString() == txt.Text)
                                 {
-                                    s.Background = (Brush)Brushes.DarkBlue;
+                                    p.Background = Brushes.DarkBlue;
                                 }
                             }
                         }
@@ -231,8 +223,8 @@ namespace PointOfSale
         {
             TextBlock s = (TextBlock)sender;
             wrapOrderScreenPreparing.Children.Remove(s);
-            s.Background = (Brush)Brushes.DarkGreen;
-            s.Foreground = (Brush)Brushes.White;
+            s.Background = Brushes.DarkGreen;
+            s.Foreground = Brushes.White;
             s.MouseDown -= new MouseButtonEventHandler(OrderScreenPreparing_MouseDown);
             s.MouseDown += new MouseButtonEventHandler(OrderScreenReady_MouseDown);
             wrapOrderScreenReady.Children.Add(s);
@@ -298,7 +290,7 @@ namespace PointOfSale
                         if (first == false)
                         {
                             wrapPrepScreen.Children.Add(sPanel);
-                            Button btnClose = new Button() { Content = "X", Width = 50, Height = 30, Foreground = (Brush)Brushes.White, Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFB71C1C"), HorizontalAlignment = HorizontalAlignment.Right, Tag = table.Rows[i]["OrderID"].ToString() };
+                            Button btnClose = new Button() { Content = "X", Width = 50, Height = 30, Foreground = Brushes.White, Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFB71C1C"), HorizontalAlignment = HorizontalAlignment.Right, Tag = table.Rows[i]["OrderID"].ToString() };
                             btnClose.Click += new RoutedEventHandler(PrepScreenOrderClose);
                             sPanel.Children.Add(btnClose);
                             TextBlock txtOrderID = new TextBlock() { FontSize = 20, TextAlignment = TextAlignment.Center, Text = GetOrderNo(table.Rows[i]["OrderID"].ToString()) };
@@ -424,7 +416,7 @@ namespace PointOfSale
                     {
                         Content = table.Rows[i]["Spec"].ToString(),
                         Tag = table.Rows[i]["SpecsID"].ToString(),
-                        Foreground = (Brush)Brushes.White,
+                        Foreground = Brushes.White,
                         Margin = new Thickness(20, 10, 0, 0)
                     };
                     c.LayoutTransform = new ScaleTransform(2, 2);

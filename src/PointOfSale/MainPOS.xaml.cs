@@ -37,14 +37,14 @@ namespace PointOfSale
 
                         if (txt.Name == "item")
                         {
-                            txtOrderDialogItem.Text = txt.Text.ToString();
+                            txtOrderDialogItem.Text = txt.Text;
                             GetSpecsFromDB(txt.Tag.ToString());
                             itemID = txt.Tag.ToString();
                         }
 
                         if (txt.Name == "count")
                         {
-                            txtOrderDialogDefaultValue.Text = txt.Text.ToString();
+                            txtOrderDialogDefaultValue.Text = txt.Text;
                             unitDefaultValue = ((string[])txt.Tag)[0];
                             unitIncrementValue = ((string[])txt.Tag)[1];
 
