@@ -434,12 +434,12 @@ namespace PointOfSale
 
         public double CmToPx(double cm)
         {
-            return cm * 37.7952755905512;
+            return cm * PixelUnitFactor.Cm;
         }
 
         public double PxToCm(double px)
         {
-            return px / 37.7952755905512;
+            return px / PixelUnitFactor.Cm;
         }
 
         public string GetOrderNo(string orderid)
